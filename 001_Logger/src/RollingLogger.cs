@@ -94,7 +94,7 @@ namespace Logger
                 else
                 {
                     targetLogName = log1;
-                    if (!Directory.Exists(SaveDirectory))
+                    if (!string.IsNullOrEmpty(SaveDirectory) && !Directory.Exists(SaveDirectory))
                         Directory.CreateDirectory(SaveDirectory);
                 }
             }
@@ -108,7 +108,7 @@ namespace Logger
                 else
                 {
                     targetLogName = log2;
-                    if (!Directory.Exists(SaveDirectory))
+                    if (!string.IsNullOrEmpty(SaveDirectory) && !Directory.Exists(SaveDirectory))
                         Directory.CreateDirectory(SaveDirectory);
                 }
             }
