@@ -133,7 +133,8 @@ namespace UVCTalk
 
 		/// <summary>
 		/// Reads fields in fixed order, with offset advancing by each field's encoded size. A
-		/// failed field sets the result false but parsing continues.
+		/// failed field sets the result false but parsing continues, except that a string or array
+		/// running past the buffer ends it, as no field after it can be found.
 		/// </summary>
 		public static bool TryParse(byte[] deviceInfoArray, out DeviceInfoData deviceInfoData)
 		{
@@ -176,7 +177,7 @@ namespace UVCTalk
 
 			if((deviceInfoData.VendorExtensionDesc = ByteArrayToString(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			// Advance by one count byte plus two bytes per character, measured before the trailing
 			// NUL is trimmed. This keeps the offset aligned with the encoded length.
@@ -195,59 +196,59 @@ namespace UVCTalk
 
 			if((deviceInfoData.OperationsSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			// Skips the 4-byte count plus the elements, so a 2-element list moves offset by 8.
 			offset += sizeof(UInt32) + deviceInfoData.OperationsSupported.Length * 2;
 
 			if((deviceInfoData.EventsSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.EventsSupported.Length * 2;
 
 			if((deviceInfoData.DevicePropertiesSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.DevicePropertiesSupported.Length * 2;
 
 			if((deviceInfoData.CaptureFormats = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.CaptureFormats.Length * 2;
 
 			if((deviceInfoData.ImageFormats = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null	)
 			{
-				ret = false;
+				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.ImageFormats.Length * 2;
 
 			if((deviceInfoData.Manufacturer = ByteArrayToString(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += deviceInfoData.Manufacturer.Length * 2 + 1;
 			deviceInfoData.Manufacturer = deviceInfoData.Manufacturer.TrimEnd('\0');
 
 			if((deviceInfoData.Model = ByteArrayToString(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += deviceInfoData.Model.Length * 2 + 1;
 			deviceInfoData.Model = deviceInfoData.Model.TrimEnd('\0');
 
 			if((deviceInfoData.DeviceVersion = ByteArrayToString(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			offset += deviceInfoData.DeviceVersion.Length * 2 + 1;
 			deviceInfoData.DeviceVersion = deviceInfoData.DeviceVersion.TrimEnd('\0');
 
 			if((deviceInfoData.SerialNumber = ByteArrayToString(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
-				ret = false;
+				return false;
 			}
 			deviceInfoData.SerialNumber = deviceInfoData.SerialNumber.TrimEnd('\0');
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -8,7 +9,7 @@ namespace UVCTalk.Tests
 	public class DeviceInfoDataTests
 	{
 		[Fact]
-		public void TryParseReadsEveryField()
+		public void TryParseReadsEveryFieldAndACutBlockGivesFalse()
 		{
 			var block = new MemoryStream();
 			var writer = new BinaryWriter(block);
@@ -38,6 +39,10 @@ namespace UVCTalk.Tests
 			Assert.Equal(new ushort[] { 300, 301, 302 }, info.DevicePropertiesSupported);
 			Assert.Equal(new ushort[] { 400, 401, 402, 403 }, info.CaptureFormats);
 			Assert.Equal(new ushort[] { 500, 501, 502, 503, 504 }, info.ImageFormats);
+
+			// Cut within every field, the strings and the arrays among them.
+			for(var cut = 0; cut < block.Length; cut++)
+				Assert.False(DeviceInfoData.TryParse(block.ToArray().Take(cut).ToArray(), out info));
 		}
 	}
 }
