@@ -26,10 +26,10 @@ namespace UVCTalk
 		private static WiaExtra.WiaExtra _WiaManager = new WiaExtra.WiaExtra();
 		private static Model _Model = Model.Instance;
 		/// <summary>
-		/// Starts signalled. Each device call waits, then resets, and sets it again in finally, so
-		/// calls to the device run one after another.
+		/// Starts signalled. Each device call's wait lets one caller through and resets it, and
+		/// the call sets it again in finally, so calls to the device run one after another.
 		/// </summary>
-		private static ManualResetEvent _Signal = new ManualResetEvent(true);
+		private static AutoResetEvent _Signal = new AutoResetEvent(true);
 
 		private static Action<string> SleepCommandAction = time =>
 		{

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace UVCTalk.Tests
@@ -53,6 +55,17 @@ namespace UVCTalk.Tests
 			var watch = Stopwatch.StartNew();
 			Assert.Equal("0", Call("5000 sleep 300")[0]);
 			Assert.InRange(watch.ElapsedMilliseconds, 300, 5000);
+		}
+
+		[Fact]
+		public void CallsFromSeveralThreadsRunOneAfterAnother()
+		{
+			Environment.SetEnvironmentVariable("WIAEXTRA_DEVICE", _Camera + "-none");
+			var calls = Enumerable.Range(0, 8).Select(n => new Thread(() => Call("5000 sleep 100"))).ToList();
+			var watch = Stopwatch.StartNew();
+			calls.ForEach(call => call.Start());
+			calls.ForEach(call => call.Join());
+			Assert.InRange(watch.ElapsedMilliseconds, 800, 10000);
 		}
 
 		[Fact]
