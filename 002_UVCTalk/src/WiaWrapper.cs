@@ -33,9 +33,10 @@ namespace UVCTalk
 
 		private static Action<string> SleepCommandAction = time =>
 		{
-			if(!string.IsNullOrEmpty(time))
+			int ms;
+			if(int.TryParse(time, out ms) && 0 <= ms)
 			{
-				Thread.Sleep(int.Parse(time));
+				Thread.Sleep(ms);
 			}
 		};
 

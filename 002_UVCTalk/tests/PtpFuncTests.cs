@@ -55,6 +55,7 @@ namespace UVCTalk.Tests
 			var watch = Stopwatch.StartNew();
 			Assert.Equal("0", Call("5000 sleep 300")[0]);
 			Assert.InRange(watch.ElapsedMilliseconds, 300, 5000);
+			Assert.Equal(new[] { "0", "0" }, new[] { Call("5000 sleep abc")[0], Call("5000 sleep -5")[0] });
 		}
 
 		[Fact]
