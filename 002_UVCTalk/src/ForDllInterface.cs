@@ -32,13 +32,16 @@ namespace UVCTalk
 			{
 				retstr[0] = cmds;
 				// PullFileDirect expects source and destination paths as the third and fourth
-				// tokens.
+				// tokens; without them nothing is pulled and 1 is returned.
 				if(strVals[1] == "PullFileDirect")
 				{
-					var srcpath = strVals[2];
-					var dstpath = strVals[3];
+					if(3 < strVals.Length)
+					{
+						var srcpath = strVals[2];
+						var dstpath = strVals[3];
 
-					ret = (int)_Wia.PullFile(timeout, srcpath, dstpath);
+						ret = (int)_Wia.PullFile(timeout, srcpath, dstpath);
+					}
 				}else if(strVals[1] == "DISCONNECTDEVICE")
 				{
 					_Wia.DisConnectDevice();
