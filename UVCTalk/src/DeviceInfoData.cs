@@ -117,7 +117,7 @@ namespace UVCTalk
 			string ret = null;
 			if(bytes != null && 1 <= bytes.Length)
 			{
-				int count = (int)bytes[0];
+				int count = bytes[0];
 				if(0 < count && 1 + count * 2 <= bytes.Length)
 				{
 					ret = System.Text.Encoding.Unicode.GetString(bytes.Skip(1).Take(count * 2).ToArray());
@@ -147,7 +147,7 @@ namespace UVCTalk
 			UInt16? value16;
 			UInt32? value32;
 
-			if ((int?)(value16 = ByteArrayToUInt16(deviceInfoArray.Take(2).ToArray())) != null)
+			if ((value16 = ByteArrayToUInt16(deviceInfoArray.Take(2).ToArray())) != null)
 			{
 				deviceInfoData.StandardVersion = value16.Value;
 			}
@@ -165,7 +165,7 @@ namespace UVCTalk
 				ret = false;
 			}
 			offset += 4;
-			if ((int?)(value16 = ByteArrayToUInt16(deviceInfoArray.Skip(offset).Take(2).ToArray())) != null)
+			if ((value16 = ByteArrayToUInt16(deviceInfoArray.Skip(offset).Take(2).ToArray())) != null)
 			{
 				deviceInfoData.VendorExtensionVersion = value16.Value;
 			}
@@ -184,7 +184,7 @@ namespace UVCTalk
 			offset += deviceInfoData.VendorExtensionDesc.Length * 2 + 1;
 			deviceInfoData.VendorExtensionDesc = deviceInfoData.VendorExtensionDesc.TrimEnd('\0');
 
-			if ((int?)(value16 = ByteArrayToUInt16(deviceInfoArray.Skip(offset).Take(2).ToArray())) != null)
+			if ((value16 = ByteArrayToUInt16(deviceInfoArray.Skip(offset).Take(2).ToArray())) != null)
 			{
 				deviceInfoData.FunctionalMode = value16.Value;
 			}
