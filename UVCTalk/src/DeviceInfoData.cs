@@ -89,7 +89,7 @@ namespace UVCTalk
 		/// Layout is a 32-bit count followed by that many 16-bit values; for example, count 3 needs
 		/// 4 + 3*2 = 10 bytes. A short buffer yields null.
 		/// </summary>
-		private static UInt16[] ByteArrayToUIntArray(byte[] bytes)
+		private static UInt16[] ByteArrayToUInt16Array(byte[] bytes)
 		{
 			UInt16[] ret = null;
 			if(bytes != null && 4 <= bytes.Length)
@@ -194,32 +194,32 @@ namespace UVCTalk
 			}
 			offset += 2;
 
-			if((deviceInfoData.OperationsSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
+			if((deviceInfoData.OperationsSupported = ByteArrayToUInt16Array(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
 				return false;
 			}
 			// Skips the 4-byte count plus the elements, so a 2-element list moves offset by 8.
 			offset += sizeof(UInt32) + deviceInfoData.OperationsSupported.Length * 2;
 
-			if((deviceInfoData.EventsSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
+			if((deviceInfoData.EventsSupported = ByteArrayToUInt16Array(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
 				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.EventsSupported.Length * 2;
 
-			if((deviceInfoData.DevicePropertiesSupported = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
+			if((deviceInfoData.DevicePropertiesSupported = ByteArrayToUInt16Array(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
 				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.DevicePropertiesSupported.Length * 2;
 
-			if((deviceInfoData.CaptureFormats = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null)
+			if((deviceInfoData.CaptureFormats = ByteArrayToUInt16Array(deviceInfoArray.Skip(offset).ToArray())) == null)
 			{
 				return false;
 			}
 			offset += sizeof(UInt32) + deviceInfoData.CaptureFormats.Length * 2;
 
-			if((deviceInfoData.ImageFormats = ByteArrayToUIntArray(deviceInfoArray.Skip(offset).ToArray())) == null	)
+			if((deviceInfoData.ImageFormats = ByteArrayToUInt16Array(deviceInfoArray.Skip(offset).ToArray())) == null	)
 			{
 				return false;
 			}
