@@ -16,7 +16,7 @@ namespace UVCTalk
 		/// </summary>
 		public int PtpFunc(ref string arg, ref string ret1, ref string ret2, ref string ret3)
 		{
-			int ret = 1;
+			int ret = (int)Constant.CommandResult.UNKNOWN_ERROR;
 			var strVals = arg.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 			int timeout;
 			var cmds = string.Empty;
@@ -69,7 +69,7 @@ namespace UVCTalk
 
 				// Any non-zero result drops the connection, so the next call reconnects from
 				// scratch.
-				if(ret != 0)
+				if(ret != (int)Constant.CommandResult.RESULT_OK)
 				{
 					_Wia.DisConnectDevice();
 				}
